@@ -1,10 +1,14 @@
 #!/usr/bin/env bash
-# Builds the site and serves it on http://127.0.0.1:8080/ until Ctrl-C.
+# Builds the site and the SQL Server stand-in, then serves the site on http://127.0.0.1:8080/
+# until Ctrl-C. Usage: ./start.sh [database file, default db/delivery.db]
 set -e
 cd "$(dirname "$0")"
+db=$(realpath -m "${1:-db/delivery.db}")
 dotnet build src/site.csproj -nologo -v q
+dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v q
 mkdir -p obj/nginx
 trap 'nginx -p "$PWD/" -c host/nginx.conf -s stop 2>/dev/null; kill $(jobs -p) 2>/dev/null' EXIT
+dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll "$db" db/schema.sql &
 fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 &
 nginx -p "$PWD/" -c host/nginx.conf -e stderr -g 'daemon off;' &
 wait

@@ -384,6 +384,7 @@ protected void Button1_Click(object sender, EventArgs e)
         }
         con.Close();
         }
+        get_city();
     }
     protected void btnarea_Click(object sender, EventArgs e)
     {
