@@ -13,6 +13,9 @@ public class PageTests : IClassFixture<Site>
         return shop;
     }
 
+    static (string, byte[]) Sheet(string name) => (name, File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, name)));
+
+    // Opens the page and picks the shop's branch.
     static Browser Open(string page, string shop)
     {
         var browser = new Browser(page);
@@ -74,5 +77,111 @@ public class PageTests : IClassFixture<Site>
         Assert.Equal(["Pizza"], page.Options("subcat"));
         page.Post(new() { ["adda"] = "Fajita", ["desc"] = "Chicken and peppers" }, "btnitem");
         Assert.Equal(["Fajita"], page.Options("item"));
+    }
+
+    [Fact]
+    public void Area_import_shows_the_sheet_and_fills_the_branch_zones_and_the_cities()
+    {
+        string shop = CreateCampaign();
+        var page = Open("c_area.aspx", shop);
+        page.Post(new(), "Button1", file: ("zones.csv", [1]));
+        Assert.Contains("alert('Wrong file selected !!')", page.Html);
+        page.Post(new(), "Button1", file: Sheet("area.xlsx"));
+        Assert.Contains("<td>Islamabad</td><td>G-9</td><td>South</td><td>400</td><td>60</td><td>45 min</td>", page.Html);
+        page = Open("c_area.aspx", shop);
+        Assert.Equal(["North", "South"], page.Options("brarea"));
+        Assert.Contains("Islamabad", page.Options("city"));
+    }
+
+    [Fact]
+    public void Area_linked_to_a_zone_leaves_the_areas_list()
+    {
+        string shop = CreateCampaign();
+        Open("c_area.aspx", shop).Post(new(), "Button1", file: Sheet("area.xlsx"));
+        var page = Open("c_area.aspx", shop);
+        page.Post(new() { ["city"] = page.Value("city", "Islamabad") }, eventTarget: "city");
+        page.Post(new() { ["adda"] = "H-8" }, "btnarea");
+        page.Post(new(), "submit");
+        Assert.Contains("alert('Select a valid option from list boxes then press submit !!')", page.Html);
+        Assert.Equal(["H-8"], page.Options("areas"));
+        page.Post(new() { ["areas"] = page.Value("areas", "H-8"), ["brarea"] = page.Value("brarea", "North"), ["dmin"] = "300", ["dcharge"] = "40", ["dtime"] = "20 min" }, "submit");
+        Assert.Empty(page.Options("areas"));
+    }
+
+    // Imports deal.xlsx for a new shop and picks its category.
+    static Browser ImportDeals()
+    {
+        string shop = CreateCampaign();
+        Open("c_deal.aspx", shop).Post(new(), "Button1", file: Sheet("deal.xlsx"));
+        var page = Open("c_deal.aspx", shop);
+        page.Post(new() { ["cat"] = page.Value("cat", "Family Deals") }, eventTarget: "cat");
+        return page;
+    }
+
+    [Fact]
+    public void Deal_import_lists_the_category_its_deals_and_their_options()
+    {
+        var page = ImportDeals();
+        Assert.Equal(["Deal One", "Deal Two"], page.Options("deal"));
+        page.Post(new() { ["deal"] = page.Value("deal", "Deal Two") }, eventTarget: "deal");
+        Assert.Contains("<td>Fries</td><td>Wedges</td>", page.Html);
+        page.Post(new(), "Button1", file: Sheet("deal.xlsx"));
+        Assert.Contains("alert('Menu already exists !')", page.Html);
+        page.Post(new(), "Button1", file: ("deal.xls", [1]));
+        Assert.Contains("alert('Only .xlsx files can be imported !')", page.Html);
+    }
+
+    [Fact]
+    public void Deal_added_by_hand_shows_in_the_deal_list()
+    {
+        var page = ImportDeals();
+        page.Post(new() { ["name"] = "Deal Three", ["price"] = "" }, "submit");
+        page.Post(new() { ["name"] = "Deal Three", ["price"] = "2000", ["desc"] = "Two pizzas" }, "submit");
+        Assert.Equal(["Deal One", "Deal Two", "Deal Three"], page.Options("deal"));
+    }
+
+    [Fact]
+    public void Deal_option_added_shows_in_the_options_grid()
+    {
+        var page = ImportDeals();
+        page.Post(new() { ["deal"] = page.Value("deal", "Deal One") }, eventTarget: "deal");
+        page.Post(new() { ["opta"] = "", ["optb"] = "Pepsi" }, "add");
+        page.Post(new() { ["opta"] = "7up", ["optb"] = "Dew" }, "add");
+        Assert.Contains("<td>Coke</td><td>Sprite</td>", page.Html);
+        Assert.Contains("<td>7up</td><td>Dew</td>", page.Html);
+        Assert.DoesNotContain("Pepsi", page.Html);
+    }
+
+    // Imports meal.xlsx for a new shop and picks its category.
+    static Browser ImportMenu()
+    {
+        string shop = CreateCampaign();
+        Open("c_meal.aspx", shop).Post(new(), "Button1", file: Sheet("meal.xlsx"));
+        var page = Open("c_meal.aspx", shop);
+        page.Post(new() { ["cat"] = page.Value("cat", "Fast Food") }, eventTarget: "cat");
+        return page;
+    }
+
+    [Fact]
+    public void Meal_import_lists_the_subcategories_items_and_units()
+    {
+        var page = ImportMenu();
+        Assert.Equal(["Burgers"], page.Options("subcat"));
+        Assert.Equal(["Zinger"], page.Options("item"));
+        Assert.Equal(["Regular", "Large"], page.Options("unit"));
+        page.Post(new(), "Button1", file: Sheet("meal.xlsx"));
+        Assert.Contains("alert('Menu already exists !')", page.Html);
+        page.Post(new(), "Button1", file: ("meal.xls", [1]));
+        Assert.Contains("alert('Only .xlsx workbooks can be imported !')", page.Html);
+    }
+
+    [Fact]
+    public void Meal_unit_added_for_the_chosen_item_shows_in_the_unit_list()
+    {
+        var page = ImportMenu();
+        page.Post(new() { ["addb"] = "Family", ["price"] = "900" }, "btnunit");
+        Assert.Contains("alert('Select a valid options from Subcategory and Item then press ADD !!')", page.Html);
+        page.Post(new() { ["subcat"] = page.Value("subcat", "Burgers"), ["item"] = page.Value("item", "Zinger"), ["addb"] = "Medium", ["price"] = "550" }, "btnunit");
+        Assert.Equal(["Regular", "Large", "Medium"], page.Options("unit"));
     }
 }
