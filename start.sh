@@ -7,8 +7,10 @@ db=$(realpath -m "${1:-db/delivery.db}")
 dotnet build src/site.csproj -nologo -v q
 dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v q
 mkdir -p obj/nginx
-trap 'nginx -p "$PWD/" -c host/nginx.conf -s stop 2>/dev/null; kill $(jobs -p) 2>/dev/null' EXIT
-dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll "$db" db/schema.sql &
-fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 &
-nginx -p "$PWD/" -c host/nginx.conf -e stderr -g 'daemon off;' &
+pids=()
+trap 'kill "${pids[@]}" 2>/dev/null' EXIT
+trap exit INT TERM
+dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll "$db" db/schema.sql & pids+=($!)
+fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 & pids+=($!)
+nginx -p "$PWD/" -c host/nginx.conf -e stderr -g 'daemon off;' & pids+=($!)
 wait

@@ -102,6 +102,7 @@ class Session
         }
         catch (EndOfStreamException) { }
         catch (IOException) { }
+        catch (Exception e) { Console.Error.WriteLine(e); }
         finally { stream.Dispose(); }
     }
 

@@ -108,20 +108,20 @@ public class PageTests : IClassFixture<Site>
         Assert.Empty(page.Options("areas"));
     }
 
-    // Imports deal.xlsx for a new shop and picks its category.
-    static Browser ImportDeals()
+    // Imports the sheet on the page for a new shop, then picks the sheet's category.
+    static Browser Import(string page, string sheet, string category)
     {
         string shop = CreateCampaign();
-        Open("c_deal.aspx", shop).Post(new(), "Button1", file: Sheet("deal.xlsx"));
-        var page = Open("c_deal.aspx", shop);
-        page.Post(new() { ["cat"] = page.Value("cat", "Family Deals") }, eventTarget: "cat");
-        return page;
+        Open(page, shop).Post(new(), "Button1", file: Sheet(sheet));
+        var browser = Open(page, shop);
+        browser.Post(new() { ["cat"] = browser.Value("cat", category) }, eventTarget: "cat");
+        return browser;
     }
 
     [Fact]
     public void Deal_import_lists_the_category_its_deals_and_their_options()
     {
-        var page = ImportDeals();
+        var page = Import("c_deal.aspx", "deal.xlsx", "Family Deals");
         Assert.Equal(["Deal One", "Deal Two"], page.Options("deal"));
         page.Post(new() { ["deal"] = page.Value("deal", "Deal Two") }, eventTarget: "deal");
         Assert.Contains("<td>Fries</td><td>Wedges</td>", page.Html);
@@ -134,7 +134,7 @@ public class PageTests : IClassFixture<Site>
     [Fact]
     public void Deal_added_by_hand_shows_in_the_deal_list()
     {
-        var page = ImportDeals();
+        var page = Import("c_deal.aspx", "deal.xlsx", "Family Deals");
         page.Post(new() { ["name"] = "Deal Three", ["price"] = "" }, "submit");
         page.Post(new() { ["name"] = "Deal Three", ["price"] = "2000", ["desc"] = "Two pizzas" }, "submit");
         Assert.Equal(["Deal One", "Deal Two", "Deal Three"], page.Options("deal"));
@@ -143,7 +143,7 @@ public class PageTests : IClassFixture<Site>
     [Fact]
     public void Deal_option_added_shows_in_the_options_grid()
     {
-        var page = ImportDeals();
+        var page = Import("c_deal.aspx", "deal.xlsx", "Family Deals");
         page.Post(new() { ["deal"] = page.Value("deal", "Deal One") }, eventTarget: "deal");
         page.Post(new() { ["opta"] = "", ["optb"] = "Pepsi" }, "add");
         page.Post(new() { ["opta"] = "7up", ["optb"] = "Dew" }, "add");
@@ -152,20 +152,10 @@ public class PageTests : IClassFixture<Site>
         Assert.DoesNotContain("Pepsi", page.Html);
     }
 
-    // Imports meal.xlsx for a new shop and picks its category.
-    static Browser ImportMenu()
-    {
-        string shop = CreateCampaign();
-        Open("c_meal.aspx", shop).Post(new(), "Button1", file: Sheet("meal.xlsx"));
-        var page = Open("c_meal.aspx", shop);
-        page.Post(new() { ["cat"] = page.Value("cat", "Fast Food") }, eventTarget: "cat");
-        return page;
-    }
-
     [Fact]
     public void Meal_import_lists_the_subcategories_items_and_units()
     {
-        var page = ImportMenu();
+        var page = Import("c_meal.aspx", "meal.xlsx", "Fast Food");
         Assert.Equal(["Burgers"], page.Options("subcat"));
         Assert.Equal(["Zinger"], page.Options("item"));
         Assert.Equal(["Regular", "Large"], page.Options("unit"));
@@ -178,7 +168,7 @@ public class PageTests : IClassFixture<Site>
     [Fact]
     public void Meal_unit_added_for_the_chosen_item_shows_in_the_unit_list()
     {
-        var page = ImportMenu();
+        var page = Import("c_meal.aspx", "meal.xlsx", "Fast Food");
         page.Post(new() { ["addb"] = "Family", ["price"] = "900" }, "btnunit");
         Assert.Contains("alert('Select a valid options from Subcategory and Item then press ADD !!')", page.Html);
         page.Post(new() { ["subcat"] = page.Value("subcat", "Burgers"), ["item"] = page.Value("item", "Zinger"), ["addb"] = "Medium", ["price"] = "550" }, "btnunit");

@@ -21,7 +21,8 @@ public sealed class Site : IDisposable
             {
                 if (http.GetAsync(Url + "c_campaign.aspx").Result.IsSuccessStatusCode) break;
             }
-            catch (AggregateException) when (DateTime.Now < until) { }
+            catch (AggregateException) { }
+            if (process.HasExited || DateTime.Now > until) throw new TimeoutException("the site did not start");
         }
     }
 
