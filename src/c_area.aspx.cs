@@ -82,9 +82,10 @@ protected void Button1_Click(object sender, EventArgs e)
             ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Wrong file selected !!')", true);
             return;
         }
-        FileUpload1.SaveAs(Server.MapPath("~/imports/") + filename);
-        string path = Server.MapPath("~/imports/" + filename);
+        string path = Server.MapPath("~/imports/") + Guid.NewGuid() + ".xlsx";
+        FileUpload1.SaveAs(path);
         DataTable dt = ReadExcelRecords(path);
+        File.Delete(path);
         if (dt != null)
         {
             insertrecords(dt);
@@ -108,8 +109,7 @@ protected void Button1_Click(object sender, EventArgs e)
                 {                    
                     string ct = dr[dc].ToString();                  
                     string sql1 = "select city_id from tbl_city where city_name=@city_name";
-                    string sql2 = "insert into tbl_city(city_name) values(@city_name)";
-                    string sql = "select max(city_id) from tbl_city ";
+                    string sql2 = "insert into tbl_city(city_name) values(@city_name); select scope_identity()";
                     try
                     {
                         using (SqlCommand cmd = new SqlCommand(sql1, con))
@@ -124,11 +124,7 @@ protected void Button1_Click(object sender, EventArgs e)
                         using (SqlCommand cmd = new SqlCommand(sql2, con))
                         {
                             cmd.Parameters.AddWithValue("@city_name", ct);
-                            cmd.ExecuteNonQuery();
-                        }
-                        using (SqlCommand cmd2 = new SqlCommand(sql, con))
-                        {
-                            temp1.Text = cmd2.ExecuteScalar().ToString();
+                            temp1.Text = cmd.ExecuteScalar().ToString();
                         }
                     }
                 }
@@ -136,8 +132,7 @@ protected void Button1_Click(object sender, EventArgs e)
                 {
                     string ar = dr[dc].ToString();
                     string sql1 = "select area_id from tbl_area where area_name=@area_name and city_id=@city_id";
-                    string sql2 = "insert into tbl_area(area_name,city_id) values(@area_name,@city_id)";
-                    string sql = "select max(area_id) from tbl_area where city_id = @city_id ";
+                    string sql2 = "insert into tbl_area(area_name,city_id) values(@area_name,@city_id); select scope_identity()";
                     try
                     {
                         using (SqlCommand cmd = new SqlCommand(sql1, con))
@@ -154,12 +149,7 @@ protected void Button1_Click(object sender, EventArgs e)
                         {
                             cmd.Parameters.AddWithValue("@area_name", ar);
                             cmd.Parameters.AddWithValue("@city_id", temp1.Text);
-                            cmd.ExecuteNonQuery();
-                        }
-                        using (SqlCommand cmd2 = new SqlCommand(sql, con))
-                        {
-                            cmd2.Parameters.AddWithValue("@city_id", temp1.Text);
-                            temp2.Text = cmd2.ExecuteScalar().ToString();
+                            temp2.Text = cmd.ExecuteScalar().ToString();
                         }
                     }
                 }
@@ -167,9 +157,7 @@ protected void Button1_Click(object sender, EventArgs e)
                 {
                     string ba = dr[dc].ToString();
                     string sql1 = "select brancharea_id from tbl_brancharea where brancharea_name=@brancharea_name and branch_id=@branch_id";
-                    string sql2 = "insert into tbl_brancharea(brancharea_name,branch_id) values(@brancharea_name,@branch_id)";
-                    string sql = "select max(brancharea_id) from tbl_brancharea where branch_id=@branch_id ";
-                    string sql4 = "select max(bcid) from branch_concat";
+                    string sql2 = "insert into tbl_brancharea(brancharea_name,branch_id) values(@brancharea_name,@branch_id); select scope_identity()";
                     try
                     {
                         using (SqlCommand cmd = new SqlCommand(sql1, con))
@@ -186,25 +174,16 @@ protected void Button1_Click(object sender, EventArgs e)
                         {
                             cmd.Parameters.AddWithValue("@brancharea_name", ba);
                             cmd.Parameters.AddWithValue("@branch_id", branch.SelectedItem.Value);
-                            cmd.ExecuteNonQuery();
-                        }
-                        using (SqlCommand cmd2 = new SqlCommand(sql, con))
-                        {
-                            cmd2.Parameters.AddWithValue("@branch_id", branch.SelectedItem.Value);
-                            temp3.Text = cmd2.ExecuteScalar().ToString();
+                            temp3.Text = cmd.ExecuteScalar().ToString();
                         }
                     }
-                    string sql3 = "insert into branch_concat(area_id,brancharea_id,branch_id) values(@area_id,@brancharea_id,@branch_id)";
+                    string sql3 = "insert into branch_concat(area_id,brancharea_id,branch_id) values(@area_id,@brancharea_id,@branch_id); select scope_identity()";
                     using (SqlCommand cmd5 = new SqlCommand(sql3, con))
                     {
                         cmd5.Parameters.AddWithValue("@area_id", temp2.Text);
                         cmd5.Parameters.AddWithValue("@brancharea_id", temp3.Text);
                         cmd5.Parameters.AddWithValue("@branch_id", branch.SelectedItem.Value);
-                        cmd5.ExecuteNonQuery();
-                    }
-                    using (SqlCommand cmd4 = new SqlCommand(sql4, con))
-                    {
-                        temp4.Text = cmd4.ExecuteScalar().ToString();
+                        temp4.Text = cmd5.ExecuteScalar().ToString();
                     }
 
                 }

@@ -64,8 +64,10 @@ public partial class c_deal : System.Web.UI.Page
             con.Close();
         }
 
-        // Drops the last character of the sheet name. The intent is to remove the trailing '$'
-        // that the ACE provider adds to worksheet names. For example, "Lunch$" gives "Lunch".
+        // Drops the quotes that the ACE provider puts around a sheet name with a space, then the
+        // trailing '$' that it adds to worksheet names. For example, "'Lunch Box$'" gives
+        // "Lunch Box".
+        table_name = table_name.Trim('\'');
         table_name = table_name.Remove(table_name.Trim().Length - 1);
 
         String tem = "select count(*) from Category where catname = @catname and branchid = @branchid and Isdeal = '1'";
@@ -88,28 +90,16 @@ public partial class c_deal : System.Web.UI.Page
                         String qry;
 
 
-                        qry = "insert into Category(catname,branchid,Isdeal) values(@catname,@branchid,'1')";
-
-                        // The new category id is read back as the branch's highest catid and
-                        // stored in temp1 for insertrecords to use.
-                        String temp = "select max(catid) from Category where branchid= @branchid";
+                        // The insert reads back the new category id, which is stored in temp1
+                        // for insertrecords to use.
+                        qry = "insert into Category(catname,branchid,Isdeal) values(@catname,@branchid,'1'); select scope_identity()";
 
 
                         using (SqlCommand myCommands = new SqlCommand(qry, cons))
                         {
                             myCommands.Parameters.AddWithValue("@catname", table_name);
                             myCommands.Parameters.AddWithValue("@branchid", branch.SelectedItem.Value);
-                            myCommands.ExecuteNonQuery();
-
-                        }
-
-                        using (SqlCommand PK = new SqlCommand(temp, cons))
-                        {
-                            PK.Parameters.AddWithValue("@branchid", branch.SelectedItem.Value);
-                            temp1.Text = PK.ExecuteScalar().ToString();
-
-
-
+                            temp1.Text = myCommands.ExecuteScalar().ToString();
 
                         }
                         return dtexcel;
@@ -169,12 +159,12 @@ public partial class c_deal : System.Web.UI.Page
             ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Only .xlsx files can be imported !')", true);
             return;
         }
-        // The file is saved under its client file name in ~/imports, so a later upload with the
-        // same name overwrites it.
-        string path = Path.Combine(Server.MapPath("~/imports/"), filename);
+        // The file is saved in ~/imports under a new name of its own until it has been read.
+        string path = Path.Combine(Server.MapPath("~/imports/"), Guid.NewGuid() + ".xlsx");
         FileUpload1.SaveAs(path);
 
         DataTable dt = ReadExcelRecords(path);
+        File.Delete(path);
         if (dt != null)
         {
             insertrecords(dt);
@@ -215,11 +205,8 @@ public partial class c_deal : System.Web.UI.Page
                     String excelvalue =  dr[dattable].ToString();
 
                     String select = "select did from Deals where dealname = @dealname and branch_id = @branchid";
-                    String insert = "insert into Deals(dealname,branch_id,Isavailable) values(@dealname,@branchid,'1')";
-                    // The new deal's id is taken as the highest did for the branch rather than
-                    // from the insert itself. This is only right while no other deal for the
-                    // branch is inserted between the two commands.
-                    String temp = "select max(did) from Deals where branch_id = @branchid ";
+                    // The new deal's id is read back by the insert itself.
+                    String insert = "insert into Deals(dealname,branch_id,Isavailable) values(@dealname,@branchid,'1'); select scope_identity()";
 
 
                     // When the deal name is new for this branch, ExecuteScalar returns null and
@@ -247,15 +234,7 @@ public partial class c_deal : System.Web.UI.Page
                      {
                         myCommands.Parameters.AddWithValue("@dealname", excelvalue);
                         myCommands.Parameters.AddWithValue("@branchid", branch.SelectedItem.Value);
-                        myCommands.ExecuteNonQuery();
-
-                    }
-
-                    using (SqlCommand PK = new SqlCommand(temp, myCon))
-                    {
-                       PK.Parameters.AddWithValue("@branchid", branch.SelectedItem.Value);
-                       temp2.Text = PK.ExecuteScalar().ToString();
-
+                        temp2.Text = myCommands.ExecuteScalar().ToString();
 
                     }
 }
@@ -305,24 +284,13 @@ public partial class c_deal : System.Web.UI.Page
                     String excelvalue =  dr[dattable].ToString();
 
 
-                    String insert = "insert into deal_opt(optionA,branch_id) values(@optionA,@branchid)";
-
-                    String temp = "select max(optid) from deal_opt where branch_id = @branchid ";
+                    String insert = "insert into deal_opt(optionA,branch_id) values(@optionA,@branchid); select scope_identity()";
 
                     using (SqlCommand myCommands = new SqlCommand(insert, myCon))
                     {
                         myCommands.Parameters.AddWithValue("@optionA", excelvalue);
                         myCommands.Parameters.AddWithValue("@branchid", branch.SelectedItem.Value);
-                        myCommands.ExecuteNonQuery();
-
-                    }
-
-
-
-                    using (SqlCommand PK = new SqlCommand(temp, myCon))
-                    {
-                        PK.Parameters.AddWithValue("@branchid", branch.SelectedItem.Value);
-                        temp3.Text = PK.ExecuteScalar().ToString();
+                        temp3.Text = myCommands.ExecuteScalar().ToString();
 
                     }
 
@@ -432,13 +400,9 @@ public partial class c_deal : System.Web.UI.Page
     protected void insert()
     {
         String cont, link;
-        // Takes the highest did across all deals, not scoped by branch, as the id of the deal just
-        // inserted. A concurrent insert elsewhere would make this read the wrong id.
-        String qry3 = "select max(did) from Deals";
-        String qry5 = "select max(optid) from deal_opt";
         // Unlike the spreadsheet import, this insert sets no branch_id on the deal or on the
-        // option.
-        String qry = "insert into Deals(dealname,price,description,Isavailable) values(@dealname,@price,@description,'1')";
+        // option. Each insert reads back the id of its own row.
+        String qry = "insert into Deals(dealname,price,description,Isavailable) values(@dealname,@price,@description,'1'); select scope_identity()";
 
 
         String db = System.Web.Configuration.WebConfigurationManager.ConnectionStrings["myConnectionString"].ConnectionString;
@@ -453,13 +417,7 @@ public partial class c_deal : System.Web.UI.Page
             myCommands.Parameters.AddWithValue("@dealname", name.Text);
             myCommands.Parameters.AddWithValue("@price", price.Text);
             myCommands.Parameters.AddWithValue("@description", desc.Text);
-            myCommands.ExecuteNonQuery();
-
-        }
-
-        using (SqlCommand PK = new SqlCommand(qry3, myCon))
-        {
-            cont = PK.ExecuteScalar().ToString();
+            cont = myCommands.ExecuteScalar().ToString();
 
         }
 
@@ -467,18 +425,12 @@ public partial class c_deal : System.Web.UI.Page
 
         // Every deal added here gets a placeholder option row. This gives the deal a deal_concat
         // link, and get_deal only lists deals that have one.
-        String optA = "insert into deal_opt(optionA,optionB) values('- -','- -')";
+        String optA = "insert into deal_opt(optionA,optionB) values('- -','- -'); select scope_identity()";
 
         using (SqlCommand addoptA = new SqlCommand(optA, myCon))
 
         {
-            addoptA.ExecuteNonQuery();
-
-        }
-
-        using (SqlCommand PK = new SqlCommand(qry5, myCon))
-        {
-            link = PK.ExecuteScalar().ToString();
+            link = addoptA.ExecuteScalar().ToString();
 
         }
 
@@ -545,19 +497,18 @@ public partial class c_deal : System.Web.UI.Page
     }
 
     /// <summary>
-    /// Adds an option row and links it to the selected category and deal. The new optid is read as
-    /// the global highest optid.
+    /// Adds an option row and links it to the selected category and deal. The insert reads back
+    /// the new optid.
     /// </summary>
     protected void addbtn()
     {
         String cont;
 
 
-        String qry2 = "select max(optid) from deal_opt";
         String db = System.Web.Configuration.WebConfigurationManager.ConnectionStrings["myConnectionString"].ConnectionString;
         using (SqlConnection myCon = new SqlConnection(db))
         {
-        String qry = "insert into deal_opt(optionA,optionB) values(@optionA,@optionB)";
+        String qry = "insert into deal_opt(optionA,optionB) values(@optionA,@optionB); select scope_identity()";
 
         myCon.Open();
 
@@ -569,13 +520,8 @@ public partial class c_deal : System.Web.UI.Page
         {
             addopt.Parameters.AddWithValue("@optionA", opta.Text);
             addopt.Parameters.AddWithValue("@optionB", optb.Text);
-            addopt.ExecuteNonQuery();
+            cont = addopt.ExecuteScalar().ToString();
 
-        }
-
-        using (SqlCommand PK = new SqlCommand(qry2, myCon))
-        {
-            cont = PK.ExecuteScalar().ToString();
         }
 
 

@@ -63,6 +63,8 @@ public partial class c_meal : System.Web.UI.Page
 
         //Tables with Category comes to here
   
+        // ACE puts a sheet name with a space in quotes, as in 'Fast Food$'; they go first.
+        sheetname=sheetname.Trim('\'');
         sheetname=sheetname.Remove(sheetname.Trim().Length -1);
 
         // The import adds a new category only; when a non-deal category with this name already
@@ -79,22 +81,15 @@ public partial class c_meal : System.Web.UI.Page
         string count = cmnd.ExecuteScalar().ToString();
         if (count == "0")
         {
-        string sql2 = "insert into Category(catname,branchid,Isdeal) values(@catname,@branchid,'0')";
-        // The new category id is taken as the highest catid for the branch, which assumes ids only
-        // grow and no other insert for the branch happens in between.
-        string sql3 = "select max(catid) from Category where branchid= @branchid";
+        // The insert reads back the new category id.
+        string sql2 = "insert into Category(catname,branchid,Isdeal) values(@catname,@branchid,'0'); select scope_identity()";
 
         using (SqlCommand cmnd2 = new SqlCommand(sql2, conn))
         {
         cmnd2.Parameters.AddWithValue("@catname", sheetname);
         cmnd2.Parameters.AddWithValue("@branchid", branch.SelectedItem.Value);
-        cmnd2.ExecuteNonQuery();
-        }
-        using (SqlCommand cmnd3 = new SqlCommand(sql3, conn))
-        {
-        cmnd3.Parameters.AddWithValue("@branchid", branch.SelectedItem.Value);
         // temp1 holds the new category id for insertrecords, which reads it as every row's @catid.
-        temp1.Text = cmnd3.ExecuteScalar().ToString();
+        temp1.Text = cmnd2.ExecuteScalar().ToString();
         }
 
         conn.Close(); 
@@ -167,11 +162,12 @@ public partial class c_meal : System.Web.UI.Page
             ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Only .xlsx workbooks can be imported !')", true);
             return;
         }
-        // Uploads keep their client file name, so a second upload with the same name overwrites
-        // the earlier file in the imports folder.
-        string filePath = Path.Combine(Server.MapPath("~/imports/"), fName);
+        // Each upload is saved in the imports folder under a new name of its own until it has
+        // been read.
+        string filePath = Path.Combine(Server.MapPath("~/imports/"), Guid.NewGuid() + ".xlsx");
         FileUpload1.SaveAs(filePath);
         DataTable dt = ReadExcelRecords(filePath);
+        File.Delete(filePath);
         if (dt != null)
         {
             insertrecords(dt);
@@ -202,8 +198,7 @@ public partial class c_meal : System.Web.UI.Page
                         string p = r[c].ToString();
                         
                         string dsql = "select subcatid from Subcategory where subcatname = @name and branch_id = @branch";
-                        string isql = "insert into Subcategory(subcatname,branch_id) values(@name,@branch)";
-                        string ssql = "select max(subcatid) from Subcategory where branch_id = @branch ";
+                        string isql = "insert into Subcategory(subcatname,branch_id) values(@name,@branch); select scope_identity()";
                         try
                         {
                             SqlCommand dcmnd = new SqlCommand(dsql, conn);
@@ -220,11 +215,7 @@ public partial class c_meal : System.Web.UI.Page
                              SqlCommand cmnd1 = new SqlCommand(isql, conn);
                              cmnd1.Parameters.AddWithValue("@name", p);
                              cmnd1.Parameters.AddWithValue("@branch", branch.SelectedItem.Value);
-                             cmnd1.ExecuteNonQuery();
-                                
-                             SqlCommand scmnd = new SqlCommand(ssql, conn);
-                             scmnd.Parameters.AddWithValue("@branch", branch.SelectedItem.Value);
-                             temp2.Text = scmnd.ExecuteScalar().ToString(); 
+                             temp2.Text = cmnd1.ExecuteScalar().ToString();
                         }
                     }
 
@@ -233,8 +224,7 @@ public partial class c_meal : System.Web.UI.Page
                         string p = r[c].ToString();
                         
                         string dsql = "select itemid from Item where itemname = @name and branch_id = @branch";
-                        string isql = "insert into Item(itemname,branch_id) values(@name,@branch)";
-                        string ssql = "select max(itemid) from Item where branch_id = @branch ";
+                        string isql = "insert into Item(itemname,branch_id) values(@name,@branch); select scope_identity()";
                         try
                         {
                             SqlCommand dcmnd = new SqlCommand(dsql, conn);
@@ -250,11 +240,7 @@ public partial class c_meal : System.Web.UI.Page
                              SqlCommand cmnd1 = new SqlCommand(isql, conn);
                              cmnd1.Parameters.AddWithValue("@name", p);
                              cmnd1.Parameters.AddWithValue("@branch", branch.SelectedItem.Value);
-                             cmnd1.ExecuteNonQuery();
-
-                             SqlCommand scmnd = new SqlCommand(ssql, conn);
-                             scmnd.Parameters.AddWithValue("@branch", branch.SelectedItem.Value);
-                             temp3.Text = scmnd.ExecuteScalar().ToString(); 
+                             temp3.Text = cmnd1.ExecuteScalar().ToString();
                         }
                     }
 
@@ -280,16 +266,11 @@ public partial class c_meal : System.Web.UI.Page
                     {
                         string p = r[c].ToString();
                  
-                        string isql = "insert into Unit(unitsize,available,branch_id) values(@unitsize,'1',@branch)";
-                        string ssql = "select max(unitid) from Unit where branch_id = @branch ";
+                        string isql = "insert into Unit(unitsize,available,branch_id) values(@unitsize,'1',@branch); select scope_identity()";
                             SqlCommand cmnd = new SqlCommand(isql, conn);
                             cmnd.Parameters.AddWithValue("@unitsize", p);
                             cmnd.Parameters.AddWithValue("@branch", branch.SelectedItem.Value);
-                            cmnd.ExecuteNonQuery();
-
-                            SqlCommand scmnd = new SqlCommand(ssql, conn);
-                            scmnd.Parameters.AddWithValue("@branch", branch.SelectedItem.Value);
-                            temp4.Text = scmnd.ExecuteScalar().ToString(); 
+                            temp4.Text = cmnd.ExecuteScalar().ToString();
 
                     }
 
@@ -489,12 +470,11 @@ public partial class c_meal : System.Web.UI.Page
     {
         if (addb.Text != "")
         {
+            // The id of the unit that this click inserts; the catch deletes that unit.
+            string id = "";
             try
             {
-                // This takes the highest unit id across all branches, not just the selected one,
-                // as the id of the row just inserted.
-                string sql2 = "select max(unitid) from Unit";
-                string isql = "insert into Unit(unitsize,price,available,branch_id) values(@unitsize,@price,'1',@branch)";
+                string isql = "insert into Unit(unitsize,price,available,branch_id) values(@unitsize,@price,'1',@branch); select scope_identity()";
                 string CS = System.Web.Configuration.WebConfigurationManager.ConnectionStrings["myConnectionString"].ConnectionString;
                 SqlConnection conn = new SqlConnection(CS);
                 using (conn)
@@ -504,10 +484,7 @@ public partial class c_meal : System.Web.UI.Page
                     cmnd.Parameters.AddWithValue("@unitsize", addb.Text);
                     cmnd.Parameters.AddWithValue("@price", price.Text);
                     cmnd.Parameters.AddWithValue("@branch", branch.SelectedItem.Value);
-                    cmnd.ExecuteNonQuery();
-
-                    SqlCommand cmnd2 = new SqlCommand(sql2, conn);
-                    string id = cmnd2.ExecuteScalar().ToString();
+                    id = cmnd.ExecuteScalar().ToString();
 
                     string sql3 = "insert into Concat(catid,subcatid,itemid,unitid) values(@catid,@subcatid,@itemid,@unitid)";
                     SqlCommand cmnd3 = new SqlCommand(sql3, conn);
@@ -525,15 +502,11 @@ public partial class c_meal : System.Web.UI.Page
             }
             catch (NullReferenceException)
             {
-                string sql2 = "select max(unitid) from Unit";
                 string CS = System.Web.Configuration.WebConfigurationManager.ConnectionStrings["myConnectionString"].ConnectionString;
                 SqlConnection conn = new SqlConnection(CS);
                 using (conn)
                 {
                     conn.Open();
-                    SqlCommand cmnd2 = new SqlCommand(sql2, conn);
-                    string id = cmnd2.ExecuteScalar().ToString();
-
                     string isql = "delete from Unit where unitid=@unitid";
                     SqlCommand cmnd1 = new SqlCommand(isql, conn);
                     cmnd1.Parameters.AddWithValue("@unitid", id);

@@ -48,12 +48,13 @@ namespace System.Data.OleDb
             }
         }
 
-        // The workbook's sheets, each as TABLE_NAME with the '$' that ACE adds, in workbook order.
+        // The workbook's sheets, each as TABLE_NAME with the '$' that ACE adds, in workbook order;
+        // as ACE does, a name with other than letters, digits and '_' is put in single quotes.
         public DataTable GetOleDbSchemaTable(Guid schema, object[] restrictions)
         {
             var tables = new DataTable();
             tables.Columns.Add("TABLE_NAME");
-            foreach (string name in order) tables.Rows.Add(name + "$");
+            foreach (string name in order) tables.Rows.Add(Regex.IsMatch(name, @"^\w+$") ? name + "$" : "'" + name + "$'");
             return tables;
         }
 
@@ -74,11 +75,11 @@ namespace System.Data.OleDb
 
         public OleDbDataAdapter(OleDbCommand command) { this.command = command; }
 
-        // The rows of the sheet that "SELECT * FROM [Sheet$]" names; its first row gives the
-        // column names, and rows with no value are left out.
+        // The rows of the sheet that "SELECT * FROM [Sheet$]" or "['Sheet name$']" names; its
+        // first row gives the column names, and rows with no value are left out.
         public int Fill(DataTable table)
         {
-            string sheet = Regex.Match(command.CommandText, @"\[(.*)\$\]").Groups[1].Value;
+            string sheet = Regex.Match(command.CommandText, @"\['?(.*)\$'?\]").Groups[1].Value;
             List<object[]> rows = command.Connection.Sheets[sheet];
             if (rows.Count == 0) return 0;
             for (int i = 0; i < rows[0].Length; i++)

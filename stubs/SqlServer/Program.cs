@@ -1,8 +1,8 @@
 // Stand-in for SQL Server, for running the site where SQL Server can't be had: a small TDS 7.4
 // server on 127.0.0.1:1433 that the site's System.Data.SqlClient connects to unchanged. Each
 // statement runs in SQLite on a database file; the schema file runs first when that file is new.
-// It holds only what the site's pages send: no TLS, SQL batches, and sp_executesql RPCs whose
-// parameters are NVARCHAR.
+// It holds only what the site's pages send: no TLS, SQL batches, sp_executesql RPCs whose
+// parameters are NVARCHAR, and local transactions.
 // Usage: dotnet SqlServer.dll <database file> <schema.sql>
 using System.Globalization;
 using System.Net;
@@ -36,10 +36,12 @@ class Program
         }
     }
 
-    // T-SQL that SQLite reads otherwise: identity keys, and '+' beside a string literal.
+    // T-SQL that SQLite reads otherwise: identity keys, scope_identity() (a batch runs whole
+    // under the lock, so the last rowid is its own insert's), and '+' beside a string literal.
     public static string Translate(string sql)
     {
         sql = Regex.Replace(sql, @"\bint\s+identity\s*\(\s*1\s*,\s*1\s*\)\s+primary\s+key", "integer primary key autoincrement", RegexOptions.IgnoreCase);
+        sql = Regex.Replace(sql, @"\bscope_identity\s*\(\s*\)", "last_insert_rowid()", RegexOptions.IgnoreCase);
         string[] parts = Regex.Split(sql, "('(?:[^']|'')*')");
         for (int i = 0; i < parts.Length; i += 2)
         {
@@ -47,6 +49,20 @@ class Program
             if (i < parts.Length - 1) parts[i] = Regex.Replace(parts[i], @"\+(\s*)$", "||$1");
         }
         return string.Concat(parts);
+    }
+
+    // A transaction holds the database for its session's thread until it ends, so no other
+    // session's statement runs inside it.
+    public static void Begin()
+    {
+        Monitor.Enter(db);
+        Execute("begin", new Dictionary<string, string>());
+    }
+
+    public static void End(string verb)
+    {
+        try { Execute(verb, new Dictionary<string, string>()); }
+        finally { Monitor.Exit(db); }
     }
 
     // Runs one statement; returns its columns and rows (none for a statement without results)
@@ -77,10 +93,11 @@ class Program
 
 class Session
 {
-    const byte Batch = 0x01, Rpc = 0x03, Login = 0x10, PreLogin = 0x12;
+    const byte Batch = 0x01, Rpc = 0x03, Transaction = 0x0E, Login = 0x10, PreLogin = 0x12;
     const byte DoneFinal = 0xFD, DoneProc = 0xFE, DoneInProc = 0xFF;
     readonly Stream stream;
     int packetSize = 4096;
+    bool inTransaction;
 
     public Session(Stream stream) { this.stream = stream; }
 
@@ -96,6 +113,7 @@ class Session
                 else if (type == Login) WriteLoginAck(reply, data);
                 else if (type == Batch) RunStatement(reply, Encoding.Unicode.GetString(data, SkipHeaders(data), data.Length - SkipHeaders(data)), new Dictionary<string, string>(), false);
                 else if (type == Rpc) RunRpc(reply, data);
+                else if (type == Transaction) RunTransaction(reply, data);
                 else throw new InvalidDataException("TDS packet type " + type + " is not handled");
                 WriteMessage(((MemoryStream)reply.BaseStream).ToArray());
             }
@@ -103,7 +121,11 @@ class Session
         catch (EndOfStreamException) { }
         catch (IOException) { }
         catch (Exception e) { Console.Error.WriteLine(e); }
-        finally { stream.Dispose(); }
+        finally
+        {
+            if (inTransaction) Program.End("rollback");
+            stream.Dispose();
+        }
     }
 
     (byte, byte[]) ReadMessage()
@@ -179,6 +201,26 @@ class Session
         var parameters = new Dictionary<string, string>();
         for (int i = 2; i < values.Count; i++) parameters[values[i].name] = values[i].value;
         RunStatement(w, values[0].value, parameters, true);
+    }
+
+    // Transaction manager request: begin (5), commit (7) or rollback (8) of a local transaction.
+    void RunTransaction(BinaryWriter w, byte[] data)
+    {
+        ushort request = BitConverter.ToUInt16(data, SkipHeaders(data));
+        byte[] descriptor = [8, 1, 0, 0, 0, 0, 0, 0, 0];
+        if (request == 5)
+        {
+            Program.Begin();
+            inTransaction = true;
+            EnvChange(w, 8, descriptor, [0]);
+        }
+        else
+        {
+            inTransaction = false;
+            Program.End(request == 7 ? "commit" : "rollback");
+            EnvChange(w, (byte)(request == 7 ? 9 : 10), [0], descriptor);
+        }
+        Done(w, DoneFinal, 0, 0, 0);
     }
 
     static string ReadShort(BinaryReader r)

@@ -127,6 +127,8 @@ public class PageTests : IClassFixture<Site>
         Assert.Contains("<td>Fries</td><td>Wedges</td>", page.Html);
         page.Post(new(), "Button1", file: Sheet("deal.xlsx"));
         Assert.Contains("alert('Menu already exists !')", page.Html);
+        page.Post(new(), "Button1", file: ("deal;2.xlsx", Sheet("deal.xlsx").Item2));
+        Assert.Contains("alert('Menu already exists !')", page.Html);
         page.Post(new(), "Button1", file: ("deal.xls", [1]));
         Assert.Contains("alert('Only .xlsx files can be imported !')", page.Html);
     }
