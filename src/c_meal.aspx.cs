@@ -63,7 +63,7 @@ public partial class c_meal : System.Web.UI.Page
 
         //Tables with Category comes to here
   
-        // ACE puts a sheet name with a space in quotes, as in 'Fast Food$'; they go first.
+        // ACE puts a sheet name with a space in quotes, as in 'Fast Food$'; they are dropped first.
         sheetname=sheetname.Trim('\'');
         sheetname=sheetname.Remove(sheetname.Trim().Length -1);
 
