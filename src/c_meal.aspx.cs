@@ -318,11 +318,11 @@ public partial class c_meal : System.Web.UI.Page
 
     protected void get_subcat()
     {
-        string SelectCountry = "select subcatid,subcatname from Subcategory where branch_id=@branch";
+        string sql = "select subcatid,subcatname from Subcategory where branch_id=@branch";
         string CS = System.Web.Configuration.WebConfigurationManager.ConnectionStrings["myConnectionString"].ConnectionString;
         using (SqlConnection con = new SqlConnection(CS))
         {
-            SqlDataAdapter da = new SqlDataAdapter(SelectCountry, CS);
+            SqlDataAdapter da = new SqlDataAdapter(sql, CS);
             da.SelectCommand.Parameters.AddWithValue("@branch", branch.SelectedItem.Value);
             DataSet ds = new DataSet();
             da.Fill(ds, "Subcategory");
@@ -335,11 +335,11 @@ public partial class c_meal : System.Web.UI.Page
 
     protected void get_item()
     {
-        string SelectCountry = "select itemid,itemname from Item where branch_id=@branch";
+        string sql = "select itemid,itemname from Item where branch_id=@branch";
         string CS = System.Web.Configuration.WebConfigurationManager.ConnectionStrings["myConnectionString"].ConnectionString;
         using (SqlConnection con = new SqlConnection(CS))
         {
-            SqlDataAdapter da = new SqlDataAdapter(SelectCountry, CS);
+            SqlDataAdapter da = new SqlDataAdapter(sql, CS);
             da.SelectCommand.Parameters.AddWithValue("@branch", branch.SelectedItem.Value);
             DataSet ds = new DataSet();
             da.Fill(ds, "Item");
@@ -352,11 +352,11 @@ public partial class c_meal : System.Web.UI.Page
 
     protected void get_unit()
     {
-        string SelectCountry = "select unitid,unitsize from Unit where branch_id=@branch";
+        string sql = "select unitid,unitsize from Unit where branch_id=@branch";
         string CS = System.Web.Configuration.WebConfigurationManager.ConnectionStrings["myConnectionString"].ConnectionString;
         using (SqlConnection con = new SqlConnection(CS))
         {
-            SqlDataAdapter da = new SqlDataAdapter(SelectCountry, CS);
+            SqlDataAdapter da = new SqlDataAdapter(sql, CS);
             da.SelectCommand.Parameters.AddWithValue("@branch", branch.SelectedItem.Value);
             DataSet ds = new DataSet();
             da.Fill(ds, "Unit");
