@@ -39,7 +39,7 @@ public partial class c_deal : System.Web.UI.Page
         using (OleDbConnection con = new OleDbConnection(connectionString))
         {
             con.Open();
-            OleDbCommand oconn = new OleDbCommand();
+            OleDbCommand cmd = new OleDbCommand();
 
             dtexcel = con.GetOleDbSchemaTable(System.Data.OleDb.OleDbSchemaGuid.Tables,null);
 
@@ -47,12 +47,12 @@ public partial class c_deal : System.Web.UI.Page
              // the category name.
              table_name = dtexcel.Rows[0]["TABLE_NAME"].ToString();
 
-            oconn.Connection = con;
-            oconn.CommandText = "SELECT * FROM ["+table_name+ "]";
+            cmd.Connection = con;
+            cmd.CommandText = "SELECT * FROM ["+table_name+ "]";
 
             dtexcel = new DataTable();
             dtexcel.TableName = table_name;
-            OleDbDataAdapter data_adap = new OleDbDataAdapter(oconn);
+            OleDbDataAdapter data_adap = new OleDbDataAdapter(cmd);
             
             data_adap.Fill(dtexcel);
             // The grid shows the raw sheet before any database check, so it is filled even when
@@ -60,7 +60,7 @@ public partial class c_deal : System.Web.UI.Page
             GridView1.DataSource = dtexcel;
             GridView1.DataBind();
 
-            oconn = null;
+            cmd = null;
             con.Close();
         }
 
@@ -70,22 +70,22 @@ public partial class c_deal : System.Web.UI.Page
         table_name = table_name.Trim('\'');
         table_name = table_name.Remove(table_name.Trim().Length - 1);
 
-        String tem = "select count(*) from Category where catname = @catname and branchid = @branchid and Isdeal = '1'";
+        String select = "select count(*) from Category where catname = @catname and branchid = @branchid and Isdeal = '1'";
 
         
         using (SqlConnection cons = new SqlConnection(db))
                {
        
                     cons.Open();
-                    SqlCommand command = new SqlCommand(tem, cons);
+                    SqlCommand command = new SqlCommand(select, cons);
                     command.Parameters.AddWithValue("@catname", table_name);
                     command.Parameters.AddWithValue("@branchid", branch.SelectedItem.Value);
 
-                    String tt = command.ExecuteScalar().ToString();
+                    String count = command.ExecuteScalar().ToString();
                     // The category and its deals are created only when no deal category of this
                     // name exists for the branch. A null return tells the caller the menu already
                     // exists.
-                    if (tt == "0")
+                    if (count == "0")
                     {
                         String qry;
 
