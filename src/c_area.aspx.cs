@@ -25,7 +25,6 @@ public partial class c_area : System.Web.UI.Page
     /*===============================Startup by Excel Sheet=============================*/
   private DataTable ReadExcelRecords(string path)
     {
-        string excelConnectionString =  WebConfigurationManager.ConnectionStrings["myConnectionString"].ConnectionString;
         string connectionString = GetConnectionString(path);                
         DataTable dtexcelRecords = new DataTable();
         string sheetName;

@@ -355,7 +355,6 @@ public partial class c_deal : System.Web.UI.Page
         String db = System.Web.Configuration.WebConfigurationManager.ConnectionStrings["myConnectionString"].ConnectionString;
         String select = "select branchid, shopname from Shop" ;
 
-        SqlConnection myCon2 = new SqlConnection(db);
         SqlDataAdapter data_adap = new SqlDataAdapter(select, db);
         DataSet da = new DataSet();
         data_adap.Fill(da, "Shop");
@@ -371,7 +370,6 @@ public partial class c_deal : System.Web.UI.Page
         String db = System.Web.Configuration.WebConfigurationManager.ConnectionStrings["myConnectionString"].ConnectionString;
         String select = "select catid, catname from Category where branchid =@branchid and Isdeal='1'";
 
-        SqlConnection myCon2 = new SqlConnection(db);
         SqlDataAdapter data_adap = new SqlDataAdapter(select, db);
         data_adap.SelectCommand.Parameters.AddWithValue("@branchid", branch.SelectedItem.Value);
         DataSet da = new DataSet();
@@ -464,7 +462,6 @@ public partial class c_deal : System.Web.UI.Page
         // list.
         String select = "select did,dealname from Deals where Isavailable = '1' and did in ( select did from deal_concat where catid=@catid ) ";
 
-        SqlConnection myCon = new SqlConnection(db);
         SqlDataAdapter data_adap = new SqlDataAdapter(select, db);
         data_adap.SelectCommand.Parameters.AddWithValue("@catid", cat.SelectedItem.Value);
         DataSet da = new DataSet();
